@@ -1,0 +1,55 @@
+using Newtonsoft.Json;
+
+namespace IXVEVO.SureAdmin.Core.Models
+{
+	/// <summary>
+	/// Enrollment package whose key is imported by e-mail; an e-mail address in AADRevocation also
+	/// turns on directory authentication.
+	/// </summary>
+	public class BaseCentralEnrollmentPackage : EnrollmentPackage
+	{
+		private string aRev;
+
+		[JsonProperty(PropertyName = "AADRevocation", Required = Required.Default, DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate), JsonConverter(typeof(Common.TrimmingConverter))]
+		public string AADRevocation
+		{
+			get
+			{
+				return this.aRev;
+			}
+			set
+			{
+				BaseCentralEnrollmentPackage aRevocation = this;
+				if (string.Equals(aRev, value, System.StringComparison.Ordinal))
+				{
+					return;
+				}
+				this.aRev = value;
+				// IsAzureAuthenticationRequired is derived from this value, so listeners are told
+				// it may have changed too.
+				aRevocation.DoPropertyChanged(PackageValueTypes.IsAzureAuthenticationRequired);
+				aRevocation.DoPropertyChanged(PackageValueTypes.AADRevocation);
+			}
+		}
+
+		[JsonIgnore]
+		public override KeyImportChannel KeyImportChannel
+		{
+			get
+			{
+				return KeyImportChannel.Email;
+			}
+		}
+
+		[JsonIgnore]
+		public bool IsAzureAuthenticationRequired
+		{
+			get
+			{
+				// Null or empty never requires authentication; otherwise the value must pass the
+				// e-mail check.
+				return (string.IsNullOrEmpty(this.AADRevocation) ? false : Common.IsValidEmail(this.AADRevocation, true));
+			}
+		}
+	}
+}

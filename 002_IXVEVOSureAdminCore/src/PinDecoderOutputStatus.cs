@@ -1,0 +1,28 @@
+namespace IXVEVO.SureAdmin.Core
+{
+    /// <summary>
+    /// Members have implicit values from zero, so Success is 0 and is also the default of an unset
+    /// status; keep it first.
+    /// </summary>
+    public enum PinDecodeStatus
+    {
+        Success,
+        InvalidPackage,
+        InvalidKeyIdHash,
+        NoMatchingKey,
+        QRCodeTampered,
+        QRCodeTamperedOrInvalidPassPhrase,
+    }
+    public enum ValidatePassPhraseStatus
+    {
+        Valid,
+        Invalid,
+        InvalidOrTampered,
+    }
+    public enum UnEncryptedEnrollmentStatus
+    {
+        Valid,
+        InvalidQRCode,
+        QRCodeTampered
+    }
+}
