@@ -12,17 +12,28 @@ namespace IXVEVO.SureAdmin.Core
         NoMatchingKey,
         QRCodeTampered,
         QRCodeTamperedOrInvalidPassPhrase,
+        Valid,
+        InvalidPinLength,
+        ChecksumMissmatch,
+        InvalidQr,
+        QrMissingEncryption,
+        InvalidVersionOrPayload,
+        PassPhraseRequired,
+        InvalidPassPhrase,
     }
     public enum ValidatePassPhraseStatus
     {
         Valid,
         Invalid,
         InvalidOrTampered,
+        InvalidQr,
     }
     public enum UnEncryptedEnrollmentStatus
     {
         Valid,
         InvalidQRCode,
-        QRCodeTampered
+        QRCodeTampered,
+        Error,
+        InvalidEncryption,
     }
 }

@@ -1,4 +1,3 @@
-using IXVEVO.Phone.BEAM.Extensions;
 using IXVEVO.SureAdmin.Core.Models;
 using Microsoft.Identity.Client;
 

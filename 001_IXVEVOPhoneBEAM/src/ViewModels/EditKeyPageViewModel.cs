@@ -7,7 +7,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using IXVEVO.Phone.BEAM.Interfaces;
 using IXVEVO.Phone.BEAM.Models;
-using IXVEVO.Phone.BEAM.Resources;
+using AppStrings = IXVEVO.Phone.BEAM.Resources.AppStrings;
 using IXVEVO.Phone.BEAM.Services;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

@@ -25,21 +25,18 @@ namespace IXVEVO.Phone.BEAM.ViewModels
         /// Gets the results from the scanning process.
         /// </summary>
         [ObservableProperty]
-        [property: ExcludeFromCodeCoverage]
         private string? barcodeResult;
 
         /// <summary>
         /// Gets a value indicating whether the flashlight is on or not.
         /// </summary>
         [ObservableProperty]
-        [property: ExcludeFromCodeCoverage]
         private bool isFlashOn;
 
         /// <summary>
         /// Gets the action that is executed when a barcode is detected.
         /// </summary>
         [ObservableProperty]
-        [property: ExcludeFromCodeCoverage]
         private RelayCommand<OnDetectedEventArg>? onDetectedCommand;
 
         /// <summary>

@@ -6,7 +6,6 @@ using IXVEVO.Phone.BEAM.ViewModels;
 using Microsoft.Maui.Controls;
 namespace IXVEVO.Phone.BEAM.Views;
 
-[XamlFilePath("Views\\ChallengeResponsePage.xaml")]
 public partial class ChallengeResponsePage : ContentPage
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using IXVEVO.Phone.BEAM.Services;
 using IXVEVO.Phone.BEAM.ViewModels;
-using IXVEVO.Phone.BEAM.Views.Popups;
 using IXVEVO.SureAdmin.Core.Models;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls;
@@ -9,7 +8,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Devices;
 namespace IXVEVO.Phone.BEAM.Views;
 
-[XamlFilePath("Views\\EditKeyPage.xaml")]
 public partial class EditKeyPage : ContentPage
 {
 	private readonly EditKeyPageViewModel editKeyPageViewModel;

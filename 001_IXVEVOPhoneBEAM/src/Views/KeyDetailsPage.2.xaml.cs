@@ -10,6 +10,11 @@ namespace IXVEVO.Phone.BEAM.Views;
 public partial class KeyDetailsPage : ContentPage
 {
     /// <summary>
+    /// The title in the shell's title view; the page realigns it on iOS.
+    /// </summary>
+    private Label TitleLabel;
+
+    /// <summary>
     /// Builds the page in code; toolbar Edit/Delete stay bound to commands, while back navigation
     /// and scrolled details are disabled whenever IsBusy is true.
     /// </summary>
@@ -18,6 +23,10 @@ public partial class KeyDetailsPage : ContentPage
         var invertedBoolConverter = new InvertedBoolConverter();
 
         this.SetBinding(TitleProperty, nameof(KeyDetailsPageViewModel.Title));
+
+        TitleLabel = new Label { FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
+        TitleLabel.SetBinding(Label.TextProperty, nameof(KeyDetailsPageViewModel.Title));
+        Shell.SetTitleView(this, TitleLabel);
 
         var backButtonBehavior = new BackButtonBehavior();
         backButtonBehavior.SetBinding(BackButtonBehavior.CommandProperty, nameof(KeyDetailsPageViewModel.NavigateBackToManageKeysPageCommand));

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.ComponentModel;
 using Newtonsoft.Json;
-using IXVEVO.SureAdmin.Core.Common;
+using static IXVEVO.SureAdmin.Core.Common;
 
 namespace IXVEVO.SureAdmin.Core.Models
 {
@@ -222,6 +222,14 @@ namespace IXVEVO.SureAdmin.Core.Models
         protected void NotifyPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Raises the change of the property that the value names.
+        /// </summary>
+        protected void DoPropertyChanged(PackageValueTypes valueType)
+        {
+            NotifyPropertyChanged(valueType.ToString());
         }
     }
 }
