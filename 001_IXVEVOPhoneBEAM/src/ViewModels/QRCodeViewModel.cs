@@ -285,7 +285,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
                     return;
                 }
 
-                var qrCodePackage = (CentralEnrollmentPackage?)await Deserialize(payload);
+                var qrCodePackage = await Deserialize(payload);
 
                 // We expect QR scans to be center enrollment or challenge codes
                 await NavigateTo(qrCodePackage!);
