@@ -29,9 +29,13 @@ public class Phone
         this.output = output;
         DispatcherProvider.SetCurrent(uiThread);
         DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, HostFontSizes>();
-        SynchronizationContext.SetSynchronizationContext(uiThread);
+        (App, Shell) = uiThread.Invoke(() => Start(dataFolder, settings));
+        WaitUntilIdle();
+    }
 
-        App = MauiProgram.CreateMauiApp(builder =>
+    private (MauiApp, Shell) Start(string dataFolder, IDictionary<string, string?>? settings)
+    {
+        var app = MauiProgram.CreateMauiApp(builder =>
         {
             builder.Configuration.AddInMemoryCollection(settings ?? new Dictionary<string, string?>());
             var appInfo = new HostAppInfo();
@@ -47,15 +51,15 @@ public class Phone
             builder.Services.AddKeyedSingleton<Func<Page, ActionSheetArguments, Task<string>>>("Microsoft.Maui.Controls.DisplayActionSheet", (_, _) => ActionSheet);
         });
 
-        var context = new MauiContext(App.Services);
-        var window = (Window)((IApplication)App.Services.GetRequiredService<IApplication>()).CreateWindow(new ActivationState(context));
+        var context = new MauiContext(app.Services);
+        var window = (Window)((IApplication)app.Services.GetRequiredService<IApplication>()).CreateWindow(new ActivationState(context));
         window.Handler = new HostWindowHandler(context);
-        Shell = (Shell)window.Page!;
-        Shell.Handler = new HostViewHandler(context);
-        Shell.DescendantAdded += (_, e) => { if (e.Element is VisualElement element) element.IsPlatformEnabled = true; };
-        Shell.IsPlatformEnabled = true;
-        ((IShellContentController)Shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
-        WaitUntilIdle();
+        var shell = (Shell)window.Page!;
+        shell.Handler = new HostViewHandler(context);
+        shell.DescendantAdded += (_, e) => { if (e.Element is VisualElement element) element.IsPlatformEnabled = true; };
+        shell.IsPlatformEnabled = true;
+        ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+        return (app, shell);
     }
 
     public MauiApp App { get; }
@@ -92,7 +96,7 @@ public class Phone
             return false;
         }
 
-        uiThread.Post(_ =>
+        uiThread.Dispatch(() =>
         {
             try
             {
@@ -102,7 +106,7 @@ public class Phone
             {
                 output.WriteLine($"Cannot {line}: {ex.Message}");
             }
-        }, null);
+        });
         WaitUntilIdle();
         return true;
     }
@@ -111,7 +115,9 @@ public class Phone
     /// The current page: title, then its visible texts, entries, buttons, toolbar items and list
     /// items, the ones that can be touched numbered.
     /// </summary>
-    public string Screen()
+    public string Screen() => uiThread.Invoke(Render);
+
+    private string Render()
     {
         numbered.Clear();
         var screen = new System.Text.StringBuilder($"== {CurrentPage.Title} ==\n");
@@ -249,7 +255,7 @@ public class Phone
 
     private void WaitUntilIdle()
     {
-        uiThread.RunUntilIdle(() => CurrentPage?.BindingContext is ViewModelBase { IsBusy: true }, TimeSpan.FromMilliseconds(150), TimeSpan.FromSeconds(120));
+        uiThread.WaitUntilIdle(() => CurrentPage?.BindingContext is ViewModelBase { IsBusy: true }, TimeSpan.FromMilliseconds(250), TimeSpan.FromSeconds(120));
     }
 
     /// <summary>

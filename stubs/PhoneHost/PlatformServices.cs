@@ -150,50 +150,107 @@ public class HostDevice : IFlashlight, IDeviceInfo
 }
 
 /// <summary>
-/// The UI thread: every callback runs on the one thread that pumps this context.
+/// The UI thread: one thread (with a deep stack, as navigation runs synchronously here) runs every
+/// callback posted to it, in order.
 /// </summary>
 public class HostSynchronizationContext : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
     private readonly System.Collections.Concurrent.BlockingCollection<Action> queue = new();
-    private int pumpThreadId = Environment.CurrentManagedThreadId;
+    private readonly Thread thread;
+    private volatile bool running;
+    private int delayed;
+    private DateTime lastActivity = DateTime.UtcNow;
 
-    public override void Post(SendOrPostCallback d, object? state) => queue.Add(() => d(state));
-
-    public override void Send(SendOrPostCallback d, object? state) => d(state);
-
-    /// <summary>
-    /// Runs queued callbacks until none has come for quietTime and busy() is false, or until the
-    /// time limit.
-    /// </summary>
-    public void RunUntilIdle(Func<bool> busy, TimeSpan quietTime, TimeSpan limit)
+    public HostSynchronizationContext()
     {
-        pumpThreadId = Environment.CurrentManagedThreadId;
+        thread = new Thread(Pump, 256 * 1024 * 1024) { IsBackground = true, Name = "UI" };
+        thread.Start();
+    }
+
+    private void Pump()
+    {
         SetSynchronizationContext(this);
-        var end = DateTime.UtcNow + limit;
-        while (DateTime.UtcNow < end)
+        foreach (var action in queue.GetConsumingEnumerable())
         {
-            if (queue.TryTake(out var action, quietTime))
+            running = true;
+            try
             {
                 action();
             }
-            else if (!busy())
+            catch (Exception ex)
+            {
+                // On a phone the app would stop here; the stand-in reports it and goes on.
+                Console.Error.WriteLine($"[unhandled] {ex}");
+            }
+            finally
+            {
+                lastActivity = DateTime.UtcNow;
+                running = false;
+            }
+        }
+    }
+
+    public override void Post(SendOrPostCallback d, object? state) => queue.Add(() => d(state));
+
+    public override void Send(SendOrPostCallback d, object? state) => Invoke(() => { d(state); return true; });
+
+    /// <summary>
+    /// Runs the function on the UI thread and waits for its result.
+    /// </summary>
+    public T Invoke<T>(Func<T> function)
+    {
+        if (!IsDispatchRequired)
+        {
+            return function();
+        }
+
+        var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        queue.Add(() =>
+        {
+            try
+            {
+                result.SetResult(function());
+            }
+            catch (Exception ex)
+            {
+                result.SetException(ex);
+            }
+        });
+        return result.Task.GetAwaiter().GetResult();
+    }
+
+    /// <summary>
+    /// Waits until nothing has run for quietTime and busy() is false, or until the time limit.
+    /// </summary>
+    public void WaitUntilIdle(Func<bool> busy, TimeSpan quietTime, TimeSpan limit)
+    {
+        var end = DateTime.UtcNow + limit;
+        while (DateTime.UtcNow < end)
+        {
+            Thread.Sleep(20);
+            if (queue.Count == 0 && !running && delayed == 0 && DateTime.UtcNow - lastActivity > quietTime && !busy())
             {
                 return;
             }
         }
     }
 
-    public bool IsDispatchRequired => Environment.CurrentManagedThreadId != pumpThreadId;
+    public bool IsDispatchRequired => Environment.CurrentManagedThreadId != thread.ManagedThreadId;
 
     public bool Dispatch(Action action)
     {
-        Post(_ => action(), null);
+        queue.Add(action);
         return true;
     }
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
     {
-        Task.Delay(delay).ContinueWith(_ => Dispatch(action));
+        Interlocked.Increment(ref delayed);
+        Task.Delay(delay).ContinueWith(_ =>
+        {
+            Dispatch(action);
+            Interlocked.Decrement(ref delayed);
+        });
         return true;
     }
 

@@ -24,9 +24,8 @@ public partial class QRCodePage : ContentPage
 	protected override async void OnNavigatedTo(NavigatedToEventArgs args)
 	{
 		base.OnNavigatedTo(args);
-		// The image is read once; coming back to this page later opens the camera.
-		QRCodeBitmap? qrCodeBitmap = QRCodeBitmap;
-		QRCodeBitmap = null;
-		await qrCodeViewModel.OnNavigatedTo(qrCodeBitmap);
+		// The image is read when the page opens with it; coming back to this page (the Shell
+		// hands the same image again) opens the camera.
+		await qrCodeViewModel.OnNavigatedTo(args.NavigationType == NavigationType.Pop ? null : QRCodeBitmap);
 	}
 }
