@@ -62,6 +62,14 @@ public class Phone
         return (app, shell);
     }
 
+    /// <summary>
+    /// The app's settings from the environment: BEAM_AzureAD__Authority is AzureAD:Authority.
+    /// </summary>
+    public static Dictionary<string, string?> SettingsFromEnvironment() =>
+        Environment.GetEnvironmentVariables().Cast<System.Collections.DictionaryEntry>()
+            .Where(e => ((string)e.Key).StartsWith("BEAM_"))
+            .ToDictionary(e => ((string)e.Key)["BEAM_".Length..].Replace("__", ":"), e => (string?)e.Value);
+
     public MauiApp App { get; }
 
     public Shell Shell { get; }
@@ -210,8 +218,12 @@ public class Phone
 
         var image = ImageResult.FromMemory(File.ReadAllBytes(file), ColorComponents.RedGreenBlueAlpha);
         var source = new RGBLuminanceSource(image.Data, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.RGBA32);
-        var result = new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)),
-            new Dictionary<DecodeHintType, object> { { DecodeHintType.TRY_HARDER, true }, { DecodeHintType.POSSIBLE_FORMATS, new List<BarcodeFormat> { BarcodeFormat.QR_CODE } } });
+        // A photo needs the search for the code; a generated image, which that search now and then
+        // misses, reads whole.
+        var result = new[] { DecodeHintType.TRY_HARDER, DecodeHintType.PURE_BARCODE }
+            .Select(hint => new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)),
+                new Dictionary<DecodeHintType, object> { { hint, true }, { DecodeHintType.POSSIBLE_FORMATS, new List<BarcodeFormat> { BarcodeFormat.QR_CODE } } }))
+            .FirstOrDefault(r => r is not null);
         if (result is null)
         {
             output.WriteLine("(the camera sees no QR code)");

@@ -2,9 +2,6 @@
 using PhoneHost;
 
 string dataFolder = Environment.GetEnvironmentVariable("PHONE_DATA") ?? Path.Combine(Environment.CurrentDirectory, ".phone-data");
-var settings = Environment.GetEnvironmentVariables().Cast<System.Collections.DictionaryEntry>()
-    .Where(e => ((string)e.Key).StartsWith("BEAM_"))
-    .ToDictionary(e => ((string)e.Key)["BEAM_".Length..].Replace("__", ":"), e => (string?)e.Value);
 
 if (Environment.GetEnvironmentVariable("PHONE_LOG") is not null)
 {
@@ -12,7 +9,7 @@ if (Environment.GetEnvironmentVariable("PHONE_LOG") is not null)
     Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Sink(new ErrorSink()).CreateLogger();
 }
 
-var phone = new Phone(dataFolder, Console.In, Console.Out, settings);
+var phone = new Phone(dataFolder, Console.In, Console.Out, Phone.SettingsFromEnvironment());
 Console.WriteLine("Commands: tap N, type N text, back, share FILE, camera FILE, offline, online, quit");
 do
 {

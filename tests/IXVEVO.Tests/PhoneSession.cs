@@ -13,11 +13,11 @@ namespace IXVEVO.Tests;
 /// </summary>
 public sealed class PhoneSession
 {
-    public PhoneSession(string? dataFolder = null, IDictionary<string, string?>? settings = null)
+    public PhoneSession(string? dataFolder = null)
     {
         DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("phone").FullName;
         Console.SetOut(Output);
-        Phone = new PhoneHost.Phone(DataFolder, new Answers(AnswerLines), Output, settings);
+        Phone = new PhoneHost.Phone(DataFolder, new Answers(AnswerLines), Output, PhoneHost.Phone.SettingsFromEnvironment());
     }
 
     public string DataFolder { get; }
