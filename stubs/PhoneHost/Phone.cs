@@ -23,21 +23,21 @@ public class Phone
     /// Starts the app; secure storage and preferences live in dataFolder, dialogs are printed to
     /// output and answered from input, and settings are handed to the app's configuration.
     /// </summary>
-    public Phone(string dataFolder, TextReader input, TextWriter output, IDictionary<string, string?>? settings = null)
+    public Phone(string dataFolder, TextReader input, TextWriter output, IDictionary<string, string?> settings)
     {
         this.input = input;
         this.output = output;
         DispatcherProvider.SetCurrent(uiThread);
-        DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, HostFontSizes>();
+        DependencyService.Register<IFontNamedSizeService, HostFontSizes>();
         (App, Shell) = uiThread.Invoke(() => Start(dataFolder, settings));
         WaitUntilIdle();
     }
 
-    private (MauiApp, Shell) Start(string dataFolder, IDictionary<string, string?>? settings)
+    private (MauiApp, Shell) Start(string dataFolder, IDictionary<string, string?> settings)
     {
         var app = MauiProgram.CreateMauiApp(builder =>
         {
-            builder.Configuration.AddInMemoryCollection(settings ?? new Dictionary<string, string?>());
+            builder.Configuration.AddInMemoryCollection(settings);
             var appInfo = new HostAppInfo();
             var device = new HostDevice();
             builder.Services.AddSingleton<ISecureStorage>(new HostSecureStorage(dataFolder));
@@ -80,7 +80,7 @@ public class Phone
 
     /// <summary>
     /// Runs one command (tap N, type N text, back, share FILE, camera FILE, offline, online) and
-    /// waits until the app is idle; false for quit or an unknown command.
+    /// waits until the app is idle; false for quit.
     /// </summary>
     public bool Run(string line)
     {
@@ -101,7 +101,7 @@ public class Phone
         if (action is null)
         {
             output.WriteLine(command == "quit" ? "Bye." : $"Unknown command: {line}");
-            return false;
+            return command != "quit";
         }
 
         uiThread.Dispatch(() =>
@@ -110,7 +110,7 @@ public class Phone
             {
                 action();
             }
-            catch (Exception ex) when (ex is ArgumentException or System.FormatException or InvalidCastException or IOException or InvalidOperationException)
+            catch (Exception ex) when (ex is ArgumentException or IndexOutOfRangeException or System.FormatException or InvalidCastException or IOException or InvalidOperationException)
             {
                 output.WriteLine($"Cannot {line}: {ex.Message}");
             }
@@ -135,11 +135,11 @@ public class Phone
             screen.AppendLine($"[{numbered.Count}] ({item.Text})");
         }
 
-        Describe(CurrentPage, screen, "");
+        Describe(CurrentPage, screen);
         return screen.ToString();
     }
 
-    private void Describe(Element element, System.Text.StringBuilder screen, string indent)
+    private void Describe(Element element, System.Text.StringBuilder screen)
     {
         if (element is VisualElement { IsVisible: false })
         {
@@ -149,19 +149,19 @@ public class Phone
         switch (element)
         {
             case Label label when !string.IsNullOrEmpty(label.Text):
-                screen.AppendLine($"{indent}{label.Text}");
+                screen.AppendLine($"{label.Text}");
                 break;
             case Entry entry:
                 numbered.Add(entry);
                 string text = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text;
-                screen.AppendLine($"{indent}[{numbered.Count}] <{entry.Placeholder}> {text}");
+                screen.AppendLine($"[{numbered.Count}] <{entry.Placeholder}> {text}");
                 break;
             case Button button:
                 numbered.Add(button);
-                screen.AppendLine($"{indent}[{numbered.Count}] [{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}");
+                screen.AppendLine($"[{numbered.Count}] [{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}");
                 break;
             case CameraView:
-                screen.AppendLine($"{indent}(camera)");
+                screen.AppendLine($"(camera)");
                 break;
             case ItemsView { ItemsSource: not null, ItemTemplate: not null } list:
                 foreach (object item in list.ItemsSource)
@@ -171,8 +171,8 @@ public class Phone
                     view.BindingContext = item;
                     numbered.Add(view);
                     var itemScreen = new System.Text.StringBuilder();
-                    Describe(view, itemScreen, "");
-                    screen.AppendLine($"{indent}[{numbered.Count}] {itemScreen.ToString().Trim().Replace("\n", " | ")}");
+                    Describe(view, itemScreen);
+                    screen.AppendLine($"[{numbered.Count}] {itemScreen.ToString().Trim().Replace("\n", " | ")}");
                 }
                 return;
         }
@@ -181,7 +181,7 @@ public class Phone
         {
             foreach (var child in tree.GetVisualChildren().OfType<Element>())
             {
-                Describe(child, screen, indent);
+                Describe(child, screen);
             }
         }
     }
