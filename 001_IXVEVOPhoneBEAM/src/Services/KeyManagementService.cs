@@ -2,32 +2,31 @@ using System.Net.Http.Headers;
 using System.Text;
 using IXVEVO.Phone.BEAM.Interfaces;
 using IXVEVO.Phone.BEAM.Models;
-using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using Refit;
 
 namespace IXVEVO.Phone.BEAM.Services;
 
 /// <summary>
-/// Asks the key server named by a challenge for its unlock PIN, signed in with the challenge's
-/// scopes.
+/// Asks the key server named by a challenge for its unlock PIN, signed in (through the app's
+/// directory sign-in) with the challenge's scopes.
 /// </summary>
 public class KeyManagementService : IKeyManagementService
 {
-    private IPublicClientApplication PublicClientApplication { get; }
+    private IAzureADService AzureADService { get; }
     private IKeyManagementFunctions KeyManagementFunctions { get; set; }
 
-    public KeyManagementService(IPublicClientApplication publicClientApplication)
+    public KeyManagementService(IAzureADService azureADService)
     {
-        PublicClientApplication = publicClientApplication;
+        AzureADService = azureADService;
     }
 
     /// <inheritdoc />
     public async Task Login(string kmsApiUrl, string[] scopes)
     {
-        var result = await PublicClientApplication.AcquireTokenInteractive(scopes).ExecuteAsync();
+        string accessToken = await AzureADService.Login(scopes);
         var httpClient = new HttpClient { BaseAddress = new Uri(kmsApiUrl) };
-        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", result.AccessToken);
+        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
         KeyManagementFunctions = RestService.For<IKeyManagementFunctions>(httpClient);
     }
 
@@ -39,12 +38,9 @@ public class KeyManagementService : IKeyManagementService
     }
 
     /// <inheritdoc />
-    public async Task Logout()
+    public Task Logout()
     {
         KeyManagementFunctions = null;
-        foreach (var account in await PublicClientApplication.GetAccountsAsync())
-        {
-            await PublicClientApplication.RemoveAsync(account);
-        }
+        return AzureADService.Logout();
     }
 }

@@ -21,7 +21,7 @@ public class KeyStoreService : IKeyStoreService
     }
 
     /// <inheritdoc />
-    public IReadOnlyDictionary<string, EnrollmentPackage> Keys => Load().ToDictionary(k => k.Key, k => (EnrollmentPackage)k.Value);
+    public IReadOnlyDictionary<string, EnrollmentPackage> Keys => Load();
 
     /// <inheritdoc />
     public EnrollmentPackage Get(string keyId)
@@ -52,7 +52,7 @@ public class KeyStoreService : IKeyStoreService
             package.ImportDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
-        var packages = Load().ToDictionary(k => k.Key, k => (EnrollmentPackage)k.Value);
+        var packages = Load();
         packages[keyId] = package;
         Save(packages);
     }
@@ -69,15 +69,18 @@ public class KeyStoreService : IKeyStoreService
         return Load().Values.Any(package => string.Equals(package.KeyName, keyName, StringComparison.Ordinal));
     }
 
-    private Dictionary<string, CentralEnrollmentPackage> Load()
+    /// <summary>
+    /// Every stored package is read back as a CentralEnrollmentPackage.
+    /// </summary>
+    private Dictionary<string, EnrollmentPackage> Load()
     {
         string text = SecureCloudStorage.GetAsync(StorageKey).GetAwaiter().GetResult();
         return string.IsNullOrEmpty(text)
-            ? new Dictionary<string, CentralEnrollmentPackage>()
-            : JsonConvert.DeserializeObject<Dictionary<string, CentralEnrollmentPackage>>(text);
+            ? new Dictionary<string, EnrollmentPackage>()
+            : JsonConvert.DeserializeObject<Dictionary<string, CentralEnrollmentPackage>>(text).ToDictionary(k => k.Key, k => (EnrollmentPackage)k.Value);
     }
 
-    private void Save<T>(Dictionary<string, T> packages)
+    private void Save(Dictionary<string, EnrollmentPackage> packages)
     {
         SecureCloudStorage.SetAsync(StorageKey, JsonConvert.SerializeObject(packages)).GetAwaiter().GetResult();
     }
