@@ -173,7 +173,13 @@ public class CoreTests
         Assert.Equal(("admins@contoso.com", null, false), (challenge.ADGroup, challenge.KmsApiUrl, challenge.IsKeyStoredInKms));
         Assert.True(Read<ChallengeResponsePackage>(Key.Challenge(fields: ("KeyEnrollmentData", challenge.KeyEnrollmentData))).IsValid);
 
-        Assert.False(Read<ChallengeResponsePackage>(Key.Challenge(fields: ("KeyEnrollmentData", "not base64!"))).IsValid);
+        var reused = Read<ChallengeResponsePackage>(Key.Challenge(fields: ("KeyEnrollmentData", "not base64!")));
+        Assert.False(reused.IsValid);
+        reused.KeyEnrollmentData = challenge.KeyEnrollmentData;
+        Assert.True(reused.IsValid);
+
+        Assert.False(Read<ChallengeResponsePackage>(Key.Challenge(fields: ("KeyEnrollmentData", Convert.ToBase64String(Encoding.ASCII.GetBytes("x?Admins"))))).IsValid);
+        Assert.False(Read<ChallengeResponsePackage>(Key.Challenge(fields: ("KeyEnrollmentData", Convert.ToBase64String(Encoding.ASCII.GetBytes("1?x"))))).IsValid);
     }
 
     [Fact]

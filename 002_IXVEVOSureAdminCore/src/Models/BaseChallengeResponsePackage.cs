@@ -279,7 +279,9 @@ namespace IXVEVO.SureAdmin.Core.Models
             this.ADGroup = null;
             this.IsKeyStoredInKms = false;
             this.KmsApiUrl = null;
+            this.Scopes = null;
             this.Version = null;
+            this.isKeyEnrollmentDataValid = true;
             // Empty data is accepted as valid and leaves all derived properties cleared.
             if (string.IsNullOrEmpty(this.KeyEnrollmentData))
             {
@@ -292,12 +294,10 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             catch (FormatException)
             {
-                // isKeyEnrollmentDataValid is only ever set false here and never reset, so one bad
-                // value keeps the package invalid.
                 this.isKeyEnrollmentDataValid = false;
                 return;
             }
-            string keyEnrollmentData = Encoding.ASCII.GetString(bytes);
+            string keyEnrollmentData = Encoding.UTF8.GetString(bytes);
             if (string.IsNullOrEmpty(keyEnrollmentData))
             {
                 this.isKeyEnrollmentDataValid = false;
@@ -307,12 +307,15 @@ namespace IXVEVO.SureAdmin.Core.Models
             // "Group".
             string[] enrollmentDataComponents = keyEnrollmentData.Split('?');
             this.Version = enrollmentDataComponents[0];
-            // A non-numeric version throws here and is not caught, unlike the other parse
-            // failures.
-            int versionNumber = Convert.ToInt32(this.Version);
+            // A non-numeric version, or version 1 data with fewer than three parts, marks the data
+            // invalid like the other parse failures.
+            if (!int.TryParse(this.Version, out int versionNumber) || versionNumber == 1 && enrollmentDataComponents.Length < 3)
+            {
+                this.isKeyEnrollmentDataValid = false;
+                return;
+            }
             if (versionNumber == 1)
             {
-                // Version 1 data with fewer than three parts throws an index exception.
                 this.ADGroup = enrollmentDataComponents[2];
                 return;
             }

@@ -93,6 +93,7 @@ namespace IXVEVO.SureAdmin.Core.Models
                     return;
                 }
                 this.keyBkupEn = value;
+                p.DoPropertyChanged(PackageValueTypes.IsValid);
                 p.DoPropertyChanged(PackageValueTypes.KeyBkupEn);
             }
         }
@@ -112,6 +113,7 @@ namespace IXVEVO.SureAdmin.Core.Models
                     return;
                 }
                 this.canModKeyBkup = value;
+                p.DoPropertyChanged(PackageValueTypes.IsValid);
                 p.DoPropertyChanged(PackageValueTypes.CanModKeyBkup);
             }
         }
@@ -131,6 +133,7 @@ namespace IXVEVO.SureAdmin.Core.Models
                     return;
                 }
                 this.canExport = value;
+                p.DoPropertyChanged(PackageValueTypes.IsValid);
                 p.DoPropertyChanged(PackageValueTypes.CanExport);
             }
         }
