@@ -35,6 +35,24 @@ namespace Android.Content
     }
 }
 
+namespace Java.Lang
+{
+    /// <summary>
+    /// The base of every Android object; Dispose releases what the object holds.
+    /// </summary>
+    public class Object : IDisposable
+    {
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+}
+
 namespace Android.Database
 {
     /// <summary>
@@ -102,24 +120,36 @@ namespace Android.OS
 namespace Android.Graphics
 {
     /// <summary>
-    /// Pixels as ARGB ints, row by row.
+    /// Pixels as ARGB ints, row by row. A hardware bitmap keeps them where GetPixel cannot read
+    /// them, as on a device.
     /// </summary>
-    public class Bitmap
+    public class Bitmap : Java.Lang.Object
     {
-        private readonly int[] pixels;
+        private int[] pixels;
+        private readonly bool isHardware;
 
-        internal Bitmap(int width, int height, int[] pixels)
+        internal Bitmap(int width, int height, int[] pixels, bool isHardware = false)
         {
             Width = width;
             Height = height;
             this.pixels = pixels;
+            this.isHardware = isHardware;
         }
 
         public int Width { get; }
 
         public int Height { get; }
 
-        public int GetPixel(int x, int y) => pixels[y * Width + x];
+        public int GetPixel(int x, int y) => isHardware
+            ? throw new InvalidOperationException("unable to getPixel(), pixel access is not supported on Config#HARDWARE bitmaps")
+            : pixels[y * Width + x];
+
+        internal Bitmap ToHardware() => new Bitmap(Width, Height, pixels, true);
+
+        protected override void Dispose(bool disposing)
+        {
+            pixels = null;
+        }
     }
 
     public static class BitmapFactory
@@ -150,8 +180,36 @@ namespace Android.Graphics
         }
     }
 
-    public static class ImageDecoder
+    public enum ImageDecoderAllocator
     {
+        Default = 0,
+        Software = 1,
+    }
+
+    /// <summary>
+    /// Decodes as a device does from Android P on: to a hardware bitmap, unless the header listener
+    /// asks for the software allocator.
+    /// </summary>
+    public sealed class ImageDecoder : Java.Lang.Object
+    {
+        private ImageDecoder()
+        {
+        }
+
+        public ImageDecoderAllocator Allocator { get; set; }
+
+        public interface IOnHeaderDecodedListener
+        {
+            void OnHeaderDecoded(ImageDecoder decoder, ImageInfo info, Source source);
+        }
+
+        public sealed class ImageInfo
+        {
+            internal ImageInfo()
+            {
+            }
+        }
+
         public class Source
         {
             internal Source(Android.Content.ContentResolver contentResolver, Android.Net.Uri uri)
@@ -172,8 +230,16 @@ namespace Android.Graphics
 
         public static Bitmap DecodeBitmap(Source source)
         {
+            return DecodeBitmap(source, null);
+        }
+
+        public static Bitmap DecodeBitmap(Source source, IOnHeaderDecodedListener listener)
+        {
+            var decoder = new ImageDecoder();
+            listener?.OnHeaderDecoded(decoder, new ImageInfo(), source);
             using Stream stream = source.ContentResolver.OpenInputStream(source.Uri);
-            return BitmapFactory.DecodeStream(stream);
+            Bitmap bitmap = BitmapFactory.DecodeStream(stream);
+            return decoder.Allocator == ImageDecoderAllocator.Software ? bitmap : bitmap?.ToHardware();
         }
     }
 

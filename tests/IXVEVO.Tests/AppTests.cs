@@ -45,9 +45,19 @@ public class AppTests
         Assert.Equal("IXVEVO BEAM", session.Title);
     }
 
+    /// <summary>
+    /// The app's log at its default level (Information), one rendered message a line.
+    /// </summary>
+    private sealed class LogLines : List<string>, Serilog.Core.ILogEventSink
+    {
+        public void Emit(Serilog.Events.LogEvent logEvent) => Add(logEvent.RenderMessage());
+    }
+
     [Fact]
     public void ScanWithCamera_RoutesEachKindOfCode()
     {
+        var log = new LogLines();
+        Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Sink(log).CreateLogger();
         var session = new PhoneSession();
         session.Tap("Scan QR code");
         Assert.Contains("Point the camera at the QR code.", session.Screen);
@@ -62,6 +72,7 @@ public class AppTests
 
         session.Show("camera", PassKey.Enrollment(KeyAlgoType.EncryptedPrimes, "secret"));
         Assert.Equal("Enrollment", session.Title);
+        Assert.DoesNotContain(log, line => line.Contains("PvtKey"));
         session.AnswerLines.Enqueue("OK");
         session.Tap("Cancel");
         session.Tap("Scan QR code");
@@ -73,6 +84,9 @@ public class AppTests
     public void OpenQrImage_RoutesEnrollmentAndChallengeCodes()
     {
         var session = new PhoneSession();
+        session.Show("share", PassKey.Enrollment(fields: ("dPIN", "3")));
+        Assert.Contains("[alert] Invalid QR code: The QR code is not valid. Error code: 770", session.TakeOutput());
+        Assert.Equal("Scan QR code", session.Title);
         session.Show("share", PassKey.Enrollment(KeyAlgoType.EncryptedPrimes, "secret"));
         Assert.Equal("Enrollment", session.Title);
 

@@ -85,6 +85,27 @@ public class SignInTests
         Assert.Null(session.Phone.App.Services.GetRequiredService<IKeyStoreService>().Get(GatedKey.KeyId));
     }
 
+    [Fact]
+    public void GatedKey_DirectoryUnreachableShowsAnAlert()
+    {
+        var session = EnrollGated("alice@contoso.com", "alice@contoso.com");
+        string graph = Environment.GetEnvironmentVariable("BEAM_Graph__EndPoint")!;
+        Environment.SetEnvironmentVariable("BEAM_Graph__EndPoint", "https://localhost:1/v1.0");
+        session = new PhoneSession(session.DataFolder);
+        Environment.SetEnvironmentVariable("BEAM_Graph__EndPoint", graph);
+
+        session.Show("share", GatedKey.Challenge());
+        session.Run("type 1 alice@contoso.com");
+        session.Tap("Authenticate");
+        Assert.Contains($"[alert] Authentication failed: Authentication failed. {ErrorNumber(ErrorCode.AzureADUnknownError)}", session.TakeOutput());
+
+        session.Show("share", new TestKey().Enrollment(fields: ("AADRevocation", Group)));
+        session.Run("type 1 alice@contoso.com");
+        session.Tap("Continue");
+        Assert.Contains($"[alert] Authentication failed: Authentication failed. {ErrorNumber(ErrorCode.AzureADUnknownError)}", session.TakeOutput());
+        Assert.Equal("Enrollment", session.Title);
+    }
+
     /// <summary>
     /// Shares a challenge whose key enrollment data names the stand-in key server, which holds
     /// the given package of ServerKey (or none).

@@ -30,12 +30,15 @@ namespace IXVEVO.Phone.BEAM.Services
             {
                 ImageDecoder.Source source = ImageDecoder.CreateSource(contentResolver,
                      Uri.Parse(dataString));
-                img = ImageDecoder.DecodeBitmap(source);
+                img = ImageDecoder.DecodeBitmap(source, new SoftwareAllocatorListener());
             };
 
             // Width and height are taken from the decoded bitmap so the byte count always equals
-            // width * height * 4.
-            return new QRCodeBitmap{Bitmap = GetRgbBytes(img, img.Width, img.Height), Width = img.Width, Height = img.Height};
+            // width * height * 4. The bitmap is released once its pixels are copied.
+            using (img)
+            {
+                return new QRCodeBitmap{Bitmap = GetRgbBytes(img, img.Width, img.Height), Width = img.Width, Height = img.Height};
+            }
         }
         /// <summary>
         /// Writes four bytes per pixel in R, G, B, A order, row by row; a 100x50 image yields 20000
@@ -62,13 +65,25 @@ namespace IXVEVO.Phone.BEAM.Services
         /// </summary>
         public QRCodeBitmap FromStream(System.IO.Stream stream)
         {
-            Bitmap img = BitmapFactory.DecodeStream(stream);
+            using Bitmap img = BitmapFactory.DecodeStream(stream);
             return new QRCodeBitmap
             {
                 Bitmap = GetRgbBytes(img, img.Width, img.Height),
                 Width = img.Width,
                 Height = img.Height
             };
+        }
+
+        /// <summary>
+        /// Asks ImageDecoder for a software bitmap: by default it may give a hardware bitmap, whose
+        /// pixels GetPixel cannot read.
+        /// </summary>
+        private sealed class SoftwareAllocatorListener : Java.Lang.Object, ImageDecoder.IOnHeaderDecodedListener
+        {
+            public void OnHeaderDecoded(ImageDecoder decoder, ImageDecoder.ImageInfo info, ImageDecoder.Source source)
+            {
+                decoder.Allocator = ImageDecoderAllocator.Software;
+            }
         }
     }
 }

@@ -465,8 +465,8 @@ namespace IXVEVO.Phone.BEAM.ViewModels
                 }
 
                 var groupCollection = await AzureADService.GetAzureADUserGroups(user, token);
-                // SingleOrDefault throws if two groups share the revocation address. Groups
-                // without a mail address never match.
+                // SingleOrDefault throws if two groups share the revocation address; the catch below
+                // reports it. Groups without a mail address never match.
                 var groups = groupCollection?.Groups?.SingleOrDefault(g => g.Mail?.ToLower().Trim() == centralEnrollmentPackage.AADRevocation.ToLower().Trim());
                 if (groups == null)
                 {
@@ -481,6 +481,12 @@ namespace IXVEVO.Phone.BEAM.ViewModels
             {
                 Log.Error(ex, "{Stacktrace}", ex.StackTrace);
                 await DisplayAlert(AppStrings.AzureAuthenticationFailed, Utils.FormatError(AppStrings.AzureAuthenticationFailedWithErrorCode, ErrorCode.AuthenticationTokenAcquisitionFailure));
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "{Stacktrace}", ex.StackTrace);
+                await DisplayAlert(AppStrings.AuthenticationFailed, Utils.FormatError(AppStrings.AzureAuthenticationFailedWithErrorCode, ErrorCode.AzureADUnknownError));
                 return false;
             }
             finally
@@ -501,8 +507,9 @@ namespace IXVEVO.Phone.BEAM.ViewModels
         }
 
         /// <summary>
-        /// Resets to empty objects rather than null, so bindings and IsAzureAuthenticationRequired
-        /// keep reading a non-null package. The retry count restarts at zero.
+        /// Resets the challenge to an empty object, so bindings keep reading a non-null package, and
+        /// the enrollment package to null, so the next challenge looks its key up again. The retry
+        /// count restarts at zero.
         /// </summary>
         public void ClearState()
         {
@@ -510,7 +517,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
             Pin = string.Empty;
             PinText = string.Empty;
             Package = new();
-            EnrollmentPackage = new CentralEnrollmentPackage();
+            EnrollmentPackage = null;
             EmailAddress = string.Empty;
             IsAzureAuthenticationCompleted = false;
             InvalidDomainRetryCount = 0;

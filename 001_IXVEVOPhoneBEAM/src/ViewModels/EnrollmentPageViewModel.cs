@@ -413,9 +413,8 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
 
             var userGroups = await AzureADService.GetAzureADUserGroups(user, response);
 
-            // SingleOrDefault throws if two groups share the same mail value; that exception is
-            // not an MsalClientException, so it is not handled here, though the finally block
-            // still signs out.
+            // SingleOrDefault throws if two groups share the same mail value; the second catch
+            // below reports it.
             var group = userGroups?.Groups?.SingleOrDefault(g => g.Mail?.ToLower().Trim() == aadRevocation!.ToLower().Trim());
 
             if(group is null)
@@ -430,11 +429,17 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
         }
         catch (MsalClientException ex)
         {
-            // Only MSAL client errors are turned into a dialog; any other exception propagates to
-            // the caller after the sign-out below.
             Log.Logger.Error(ex, "{Stacktrace}", ex.StackTrace);
             await PageDialogService.DisplayAlertAsync(AppStrings.AzureAuthenticationFailed, FormatError(AppStrings.AzureAuthenticationFailedWithErrorCode,
                 ErrorCode.ERROR_IN_AZURE_AUTHENTICATION), AppStrings.Ok);
+            return false;
+        }
+        catch (Exception ex)
+        {
+            // Any other failure, such as the directory being unreachable, is reported too.
+            Log.Logger.Error(ex, "{Stacktrace}", ex.StackTrace);
+            await PageDialogService.DisplayAlertAsync(AppStrings.AuthenticationFailed, FormatError(AppStrings.AzureAuthenticationFailedWithErrorCode,
+                ErrorCode.AzureADUnknownError), AppStrings.Ok);
             return false;
         }
         finally
@@ -606,8 +611,10 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
         }
 
         // Packages that may not be kept on the device still go on to the details page or the
-        // callback without being stored.
-        if (Package!.CanSaveKeyOnDevice)
+        // callback without being stored. The flag is read before navigating, because leaving the
+        // page clears Package.
+        bool canSaveKeyOnDevice = Package!.CanSaveKeyOnDevice;
+        if (canSaveKeyOnDevice)
         {
             KeyStoreService.Set(Package!.KeyId, Package);
         }
@@ -624,9 +631,11 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
             //move to key detail page without QR code page as previous page
             await NavigationService.NavigateToAsync(AppConstants.KeyDetailsPageSkipPreviousPageNavigation, parameters);
             
-            // In this branch the saved message appears even when CanSaveKeyOnDevice was false and
-            // nothing was stored.
-            ToastMessage.LongAlert(AppStrings.KeySaved);
+            // As in the callback branch, the saved message is shown only when the key was stored.
+            if (canSaveKeyOnDevice)
+            {
+                ToastMessage.LongAlert(AppStrings.KeySaved);
+            }
         }
         else
         {
@@ -634,7 +643,7 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
 
             // In the callback branch the saved message is shown only when the key was actually
             // stored.
-            if (Package!.CanSaveKeyOnDevice)
+            if (canSaveKeyOnDevice)
             {
                 ToastMessage.LongAlert(AppStrings.KeySaved);
             }

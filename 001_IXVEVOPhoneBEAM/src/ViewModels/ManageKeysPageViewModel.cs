@@ -102,9 +102,8 @@ public partial class ManageKeysPageViewModel : ViewModelBase
         // null.
         var keys = KeyStoreService.Keys?.Values.OrderByDescending(static k => k.LastAccessed).ToObservableCollection();
         Keys = keys;
-        // A null list compares unequal to zero, so HasKeys is true and the empty message stays
-        // hidden when the store has no dictionary.
-        HasKeys = Keys?.Count != 0;
+        // A null list counts as no keys, so the empty message is shown.
+        HasKeys = Keys?.Count > 0;
         ShowNoKeysMessage = !HasKeys;
         IsBusy = false;
     }

@@ -113,7 +113,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
                 // Only the first detected result is read. Any further codes in the same frame are
                 // ignored.
                 BarcodeResult = arg.BarcodeResults[0].DisplayValue;
-                Log.Logger.Information("QR Code Payload: {BarcodeResult}", BarcodeResult);
+                Log.Logger.Debug("QR Code Payload: {BarcodeResult}", BarcodeResult);
                 // An empty payload returns without an alert. The finally block still clears Status
                 // and IsBusy.
                 if (string.IsNullOrEmpty(BarcodeResult))
@@ -189,19 +189,21 @@ namespace IXVEVO.Phone.BEAM.ViewModels
 
         /// <summary>
         /// The whole package is logged only at Debug level, while Information gets just KeyName.
-        /// The invalid-code alert is shown when the package is null or IsValid is false.
+        /// The invalid-code alert is shown when the package is null or IsValid is false, and null is
+        /// returned so that nothing is routed.
         /// </summary>
         private async Task<Package?> Deserialize(string qrCodePayload)
         {
             Package package = SerializerService.Deserialize(qrCodePayload);
             Log.Logger.Debug("Deserialized Package: {@Package} ", package);
-            Log.Logger.Information("Deserialized Package: {KeyName} ", package.KeyName);
+            Log.Logger.Information("Deserialized Package: {KeyName} ", package?.KeyName);
 
             if (package is null || !package.IsValid)
             {
                 Log.Logger.Debug("Deserialized Package: {@Package} ", package);
-                Log.Logger.Error("QR Code Payload: {KeyName} ", package.KeyName);
+                Log.Logger.Error("QR Code Payload: {KeyName} ", package?.KeyName);
                 await PageDialogService.DisplayAlertAsync(AppStrings.InvalidQRCode, Utils.FormatError(AppStrings.InvalidQRCodeMessageWithErrorCode, ErrorCode.Invalid_QRCodePackage), AppStrings.Ok);
+                return null;
             }
 
             return package;
@@ -286,6 +288,12 @@ namespace IXVEVO.Phone.BEAM.ViewModels
                 }
 
                 var qrCodePackage = await Deserialize(payload);
+
+                // A null package has already been reported and is not routed.
+                if (qrCodePackage is null)
+                {
+                    return;
+                }
 
                 // We expect QR scans to be center enrollment or challenge codes
                 await NavigateTo(qrCodePackage!);
