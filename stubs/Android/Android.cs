@@ -228,15 +228,10 @@ namespace Android.Graphics
             return new Source(contentResolver, uri);
         }
 
-        public static Bitmap DecodeBitmap(Source source)
-        {
-            return DecodeBitmap(source, null);
-        }
-
         public static Bitmap DecodeBitmap(Source source, IOnHeaderDecodedListener listener)
         {
             var decoder = new ImageDecoder();
-            listener?.OnHeaderDecoded(decoder, new ImageInfo(), source);
+            listener.OnHeaderDecoded(decoder, new ImageInfo(), source);
             using Stream stream = source.ContentResolver.OpenInputStream(source.Uri);
             Bitmap bitmap = BitmapFactory.DecodeStream(stream);
             return decoder.Allocator == ImageDecoderAllocator.Software ? bitmap : bitmap?.ToHardware();
