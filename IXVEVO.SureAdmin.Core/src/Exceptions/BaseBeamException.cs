@@ -34,7 +34,7 @@ namespace IXVEVO.SureAdmin.Core.Exceptions
         protected BaseBeamException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             // The key "errorCode" must match the one written in GetObjectData.
-            ErrorCode = ((ErrorCode)info.GetInt32("errorCode"));
+            ErrorCode = (ErrorCode)info.GetInt32("errorCode");
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -55,8 +55,7 @@ namespace IXVEVO.SureAdmin.Core.Exceptions
         /// </summary>
         public override string ToString()
         {
-            string message = string.Format("Error Code: {0}", (int)ErrorCode);
-            return message;
+            return string.Format("Error Code: {0}", (int)ErrorCode);
         }
     }
 }

@@ -8,27 +8,26 @@ namespace IXVEVO.SureAdmin.Core.Models
 	/// </summary>
 	public class BaseCentralEnrollmentPackage : EnrollmentPackage
 	{
-		private string aRev;
+		private string aadRevocation;
 
 		[JsonProperty(PropertyName = "AADRevocation", Required = Required.Default, DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate), JsonConverter(typeof(Common.TrimmingConverter))]
 		public string AADRevocation
 		{
 			get
 			{
-				return this.aRev;
+				return this.aadRevocation;
 			}
 			set
 			{
-				BaseCentralEnrollmentPackage aRevocation = this;
-				if (string.Equals(aRev, value, System.StringComparison.Ordinal))
+				if (string.Equals(aadRevocation, value, System.StringComparison.Ordinal))
 				{
 					return;
 				}
-				this.aRev = value;
+				this.aadRevocation = value;
 				// IsAzureAuthenticationRequired is derived from this value, so listeners are told
 				// it may have changed too.
-				aRevocation.DoPropertyChanged(PackageValueTypes.IsAzureAuthenticationRequired);
-				aRevocation.DoPropertyChanged(PackageValueTypes.AADRevocation);
+				DoPropertyChanged(PackageValueTypes.IsAzureAuthenticationRequired);
+				DoPropertyChanged(PackageValueTypes.AADRevocation);
 			}
 		}
 
@@ -48,7 +47,7 @@ namespace IXVEVO.SureAdmin.Core.Models
 			{
 				// Null or empty never requires authentication; otherwise the value must pass the
 				// e-mail check.
-				return (string.IsNullOrEmpty(this.AADRevocation) ? false : Common.IsValidEmail(this.AADRevocation, true));
+				return !string.IsNullOrEmpty(this.AADRevocation) && Common.IsValidEmail(this.AADRevocation, true);
 			}
 		}
 	}

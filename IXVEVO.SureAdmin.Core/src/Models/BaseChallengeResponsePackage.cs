@@ -37,7 +37,6 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseChallengeResponsePackage p = this;
                 // Ordinal compare keeps an unchanged value from raising change notifications.
                 if (string.Equals(ePin, value, StringComparison.Ordinal))
                 {
@@ -45,8 +44,8 @@ namespace IXVEVO.SureAdmin.Core.Models
                 }
                 this.ePin = value;
                 // IsValid depends on the ePIN length, so it is re-announced with the value.
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.EPin);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.EPin);
             }
         }
 
@@ -64,13 +63,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseChallengeResponsePackage pack = this;
                 if (string.Equals(this.keyEnrollmentData, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.keyEnrollmentData = value;
-                pack.DoPropertyChanged(PackageValueTypes.KeyEnrollmentData);
+                DoPropertyChanged(PackageValueTypes.KeyEnrollmentData);
                 // Parsing runs after the change notice, so listeners see the raw value before the
                 // derived properties update.
                 this.SetKeyEnrollmentData();
@@ -86,15 +84,14 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseChallengeResponsePackage p = this;
-                if (string.Equals(p.serNum, value, System.StringComparison.Ordinal))
+                if (string.Equals(this.serNum, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
-                p.serNum = value;
+                this.serNum = value;
                 // IsValid requires a non-empty serial number.
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.SerNum);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.SerNum);
             }
         }
 
@@ -107,13 +104,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseChallengeResponsePackage p = this;
                 if (string.Equals(this.usage, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.usage = value;
-                p.DoPropertyChanged(PackageValueTypes.Usage);
+                DoPropertyChanged(PackageValueTypes.Usage);
             }
         }
 
@@ -126,13 +122,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseChallengeResponsePackage p = this;
                 if (string.Equals(this.uuid, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.uuid = value;
-                p.DoPropertyChanged(PackageValueTypes.Uuid);
+                DoPropertyChanged(PackageValueTypes.Uuid);
             }
         }
 
@@ -145,13 +140,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             private set
             {
-                BaseChallengeResponsePackage p = this;
                 if (string.Equals(this.aDGroup, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.aDGroup = value;
-                p.DoPropertyChanged(PackageValueTypes.ADGroup);
+                DoPropertyChanged(PackageValueTypes.ADGroup);
             }
         }
 
@@ -164,13 +158,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             private set
             {
-                BaseChallengeResponsePackage p = this;
                 if (string.Equals(this.version, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.version = value;
-                p.DoPropertyChanged(PackageValueTypes.Version);
+                DoPropertyChanged(PackageValueTypes.Version);
             }
         }
 
@@ -183,13 +176,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             private set
             {
-                BaseChallengeResponsePackage p = this;
                 if (isKeyStoredInKms == value)
                 {
                     return;
                 }
                 this.isKeyStoredInKms = value;
-                p.DoPropertyChanged(PackageValueTypes.IsKeyStoredInKms);
+                DoPropertyChanged(PackageValueTypes.IsKeyStoredInKms);
             }
         }
 
@@ -202,13 +194,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             private set
             {
-                BaseChallengeResponsePackage p = this;
                 if (string.Equals(this.kmsUrl, value, StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.kmsUrl = value;
-                p.DoPropertyChanged(PackageValueTypes.KmsApiUrl);
+                DoPropertyChanged(PackageValueTypes.KmsApiUrl);
             }
         }
 
@@ -224,7 +215,6 @@ namespace IXVEVO.SureAdmin.Core.Models
             get => this.scopes;
             set
             {
-                BaseChallengeResponsePackage p = this;
                 // Arrays compare by reference, so an equal-content new array still raises a
                 // notification.
                 if (object.Equals(this.scopes, value))
@@ -232,7 +222,7 @@ namespace IXVEVO.SureAdmin.Core.Models
                     return;
                 }
                 scopes = value;
-                p.DoPropertyChanged(PackageValueTypes.Scopes);
+                DoPropertyChanged(PackageValueTypes.Scopes);
             }
         }
 
@@ -326,13 +316,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             try
             {
-                BaseChallengeResponsePackage.EnrollmentData enrollmentData = JsonConvert.DeserializeObject<BaseChallengeResponsePackage.EnrollmentData>(enrollmentDataComponents[1]);
+                EnrollmentData enrollmentData = JsonConvert.DeserializeObject<EnrollmentData>(enrollmentDataComponents[1]);
                 this.ADGroup = enrollmentData.ADG;
                 this.KmsApiUrl = enrollmentData.KMS?.URL;
                 this.Scopes = enrollmentData.KMS?.Scopes;
                 // The key counts as stored in the key store only when a URL is present; scopes
                 // alone do not set it.
-                this.IsKeyStoredInKms = !string.IsNullOrEmpty(this.KmsApiUrl) ? true : false;
+                this.IsKeyStoredInKms = !string.IsNullOrEmpty(this.KmsApiUrl);
             }
             catch (Exception)
             {

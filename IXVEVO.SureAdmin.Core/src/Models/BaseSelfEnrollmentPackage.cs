@@ -44,14 +44,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseSelfEnrollmentPackage p = this;
                 if (string.Equals(this.model, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.model = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.Model);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.Model);
             }
         }
 
@@ -64,14 +63,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseSelfEnrollmentPackage p = this;
-                if (string.Equals(p.serNum, value, System.StringComparison.Ordinal))
+                if (string.Equals(this.serNum, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
-                p.serNum = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.SerNum);
+                this.serNum = value;
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.SerNum);
             }
         }
 
@@ -87,14 +85,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseSelfEnrollmentPackage p = this;
                 if (string.Equals(this.keyBkupEn, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.keyBkupEn = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.KeyBkupEn);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.KeyBkupEn);
             }
         }
 
@@ -107,14 +104,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseSelfEnrollmentPackage p = this;
                 if (string.Equals(this.canModKeyBkup, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.canModKeyBkup = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.CanModKeyBkup);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.CanModKeyBkup);
             }
         }
 
@@ -127,14 +123,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                BaseSelfEnrollmentPackage p = this;
                 if (string.Equals(this.canExport, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.canExport = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.CanExport);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.CanExport);
             }
         }
 

@@ -12,8 +12,8 @@ namespace IXVEVO.SureAdmin.Core.Models
     {
         #region Constant(s)
         /// <summary>
-        /// Private key length required when the algorithm value is 0; other accepted algorithms
-        /// impose no length.
+        /// Private key length required when the algorithm is UnencryptedPrimes; other accepted
+        /// algorithms impose no length.
         /// </summary>
         private const int unEncryptedPvtKeyLength = 344;
         #endregion
@@ -43,7 +43,6 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.keyAlgo, value, System.StringComparison.Ordinal))
                 {
                     return;
@@ -51,10 +50,10 @@ namespace IXVEVO.SureAdmin.Core.Models
                 this.keyAlgo = value;
                 // Key algorithm type, passphrase requirement and validity all derive from KeyAlgo,
                 // so each is re-announced.
-                p.DoPropertyChanged(PackageValueTypes.KeyAlgoType);
-                p.DoPropertyChanged(PackageValueTypes.IsPassPhraseRequired);
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.KeyAlgo);
+                DoPropertyChanged(PackageValueTypes.KeyAlgoType);
+                DoPropertyChanged(PackageValueTypes.IsPassPhraseRequired);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.KeyAlgo);
             }
         }
 
@@ -63,18 +62,13 @@ namespace IXVEVO.SureAdmin.Core.Models
         {
             get
             {
-                KeyAlgoType keyAlgoType;
                 // Any number parses and is cast even if it matches no named value; only
                 // non-numeric text becomes Invalid.
                 if (int.TryParse(KeyAlgo, out int num))
                 {
-                    keyAlgoType = (KeyAlgoType)num;
+                    return (KeyAlgoType)num;
                 }
-                else
-                {
-                    keyAlgoType = KeyAlgoType.Invalid;
-                }
-                return keyAlgoType;
+                return KeyAlgoType.Invalid;
             }
         }
 
@@ -87,14 +81,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.pvtKey, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.pvtKey = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.PvtKey);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.PvtKey);
             }
         }
 
@@ -111,13 +104,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.keyExp, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.keyExp = value;
-                p.DoPropertyChanged(PackageValueTypes.KeyExp);
+                DoPropertyChanged(PackageValueTypes.KeyExp);
             }
         }
 
@@ -130,14 +122,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.keyBkupEn, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.keyBkupEn = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.KeyBkupEn);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.KeyBkupEn);
             }
         }
 
@@ -150,14 +141,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.canModKeyBkup, value, System.StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.canModKeyBkup = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.CanModKeyBkup);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.CanModKeyBkup);
             }
         }
 
@@ -170,14 +160,13 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.canExport, value, StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.canExport = value;
-                p.DoPropertyChanged(PackageValueTypes.IsValid);
-                p.DoPropertyChanged(PackageValueTypes.CanExport);
+                DoPropertyChanged(PackageValueTypes.IsValid);
+                DoPropertyChanged(PackageValueTypes.CanExport);
             }
         }
 
@@ -193,13 +182,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (this.isKeyBackedUp == value)
                 {
                     return;
                 }
                 this.isKeyBackedUp = value;
-                p.DoPropertyChanged(PackageValueTypes.IsKeyBackedUp);
+                DoPropertyChanged(PackageValueTypes.IsKeyBackedUp);
             }
         }
 
@@ -212,13 +200,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (string.Equals(this.passphrase, value, StringComparison.Ordinal))
                 {
                     return;
                 }
                 this.passphrase = value;
-                p.DoPropertyChanged(PackageValueTypes.Passphrase);
+                DoPropertyChanged(PackageValueTypes.Passphrase);
             }
         }
 
@@ -239,13 +226,12 @@ namespace IXVEVO.SureAdmin.Core.Models
             }
             set
             {
-                EnrollmentPackage p = this;
                 if (Nullable.Equals(this.lastAccessed, value))
                 {
                     return;
                 }
                 this.lastAccessed = value;
-                p.DoPropertyChanged(PackageValueTypes.LastAccessed);
+                DoPropertyChanged(PackageValueTypes.LastAccessed);
             }
         }
 
@@ -255,15 +241,15 @@ namespace IXVEVO.SureAdmin.Core.Models
             {
                 // The three flags must each parse as 0 or 1; null, empty or other numbers make the
                 // package invalid.
-                bool IsValidEnrollmentPackage = base.IsValid && (KeyAlgoType is var k && (k == 0 || k == KeyAlgoType.EncryptedPrimes ||
+                bool isValidEnrollmentPackage = base.IsValid && (KeyAlgoType is var k && (k == KeyAlgoType.UnencryptedPrimes || k == KeyAlgoType.EncryptedPrimes ||
                                                                  k == KeyAlgoType.PrimesWithTamperProof || k == KeyAlgoType.EncryptedPrimesWithTamperProof ||
                                                                  k == KeyAlgoType.PrimesWithTamperProofAndHighIteration || k == KeyAlgoType.EncryptedPrimesWithTamperProofAndHighIteration ||
                                                                  k == KeyAlgoType.PrimesWithHighIteration || k == KeyAlgoType.NotApplicable)) && !string.IsNullOrEmpty(PvtKey) &&
                                                                  int.TryParse(CanExport, out int canExport) && (canExport == 0 || canExport == 1) &&
                                                                  int.TryParse(CanModKeyBkup, out int canModKeyBkup) && (canModKeyBkup == 0 || canModKeyBkup == 1) &&
                                                                  int.TryParse(KeyBkupEn, out int keyBkupEn) && (keyBkupEn == 0 || keyBkupEn == 1);
-                // Algorithm 0 is the only accepted type with a fixed private key length.
-                var isValidPrivateKey = (KeyAlgoType == 0 && PvtKey?.Length == unEncryptedPvtKeyLength) ||
+                // UnencryptedPrimes is the only accepted type with a fixed private key length.
+                var isValidPrivateKey = (KeyAlgoType == KeyAlgoType.UnencryptedPrimes && PvtKey?.Length == unEncryptedPvtKeyLength) ||
                                         (KeyAlgoType == KeyAlgoType.EncryptedPrimes ||
                                          KeyAlgoType == KeyAlgoType.PrimesWithTamperProof ||
                                          KeyAlgoType == KeyAlgoType.EncryptedPrimesWithTamperProof ||
@@ -272,7 +258,7 @@ namespace IXVEVO.SureAdmin.Core.Models
                                          KeyAlgoType == KeyAlgoType.PrimesWithHighIteration ||
                                          KeyAlgoType == KeyAlgoType.NotApplicable);
 
-                return IsValidEnrollmentPackage && isValidPrivateKey;
+                return isValidEnrollmentPackage && isValidPrivateKey;
             }
         }
 
