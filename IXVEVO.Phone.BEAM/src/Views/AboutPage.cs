@@ -2,7 +2,7 @@ using IXVEVO.Phone.BEAM.ViewModels;
 
 namespace IXVEVO.Phone.BEAM.Views;
 
-public partial class AboutPage : global::Microsoft.Maui.Controls.ContentPage
+public partial class AboutPage : ContentPage
 {
 	public AboutPage(AboutPageViewModel aboutPageViewModel)
 	{
@@ -15,7 +15,7 @@ public partial class AboutPage : global::Microsoft.Maui.Controls.ContentPage
 			string state = Width > Height ? "Landscape" : "Portrait";
 			// ContentFrame comes from the XAML x:Name, so it exists only after InitializeComponent
 			// has run.
-			global::Microsoft.Maui.Controls.VisualStateManager.GoToState(ContentFrame, state);
+			VisualStateManager.GoToState(ContentFrame, state);
 		};
 	}
 }

@@ -17,11 +17,11 @@ public partial class ChallengeResponsePage : ContentPage
 	{
 		InitializeComponent();
 		this.challengeResponsePageViewModel = challengeResponsePageViewModel;
-		base.BindingContext = challengeResponsePageViewModel;
+		BindingContext = challengeResponsePageViewModel;
 		SizeChanged += delegate
 		{
 			// Equal width and height counts as portrait, so a square size never selects landscape.
-			string stateName = ((base.Width > base.Height) ? "Landscape" : "Portrait");
+			string stateName = Width > Height ? "Landscape" : "Portrait";
 			// Both borders carry their own state group, so each must be moved to the same state
 			// separately.
 			VisualStateManager.GoToState(ContentFrame, stateName);

@@ -16,13 +16,13 @@ public partial class EditKeyPage : ContentPage
 	{
 		InitializeComponent();
 		this.editKeyPageViewModel = editKeyPageViewModel;
-		base.BindingContext = editKeyPageViewModel;
+		BindingContext = editKeyPageViewModel;
 		SizeChanged += delegate
 		{
-			string stateName = ((base.Width > base.Height) ? "Landscape" : "Portrait");
+			string stateName = Width > Height ? "Landscape" : "Portrait";
 			VisualStateManager.GoToState(ContentFrame, stateName);
 		};
-		base.Title = editKeyPageViewModel.Title;
+		Title = editKeyPageViewModel.Title;
 		if (DeviceInfo.Platform == DevicePlatform.iOS)
 		{
 			UpdateTitleAlignment(DeviceDisplay.MainDisplayInfo.Orientation);
@@ -49,14 +49,14 @@ public partial class EditKeyPage : ContentPage
 		if (orientation == DisplayOrientation.Landscape)
 		{
 			TitleLabel.HorizontalOptions = LayoutOptions.Center;
-			TitleLabel.Margin = new Thickness(15.0, 0.0, 0.0, 0.0);
+			TitleLabel.Margin = new Thickness(15, 0, 0, 0);
 		}
 		else
 		{
 			TitleLabel.HorizontalOptions = LayoutOptions.Center;
 			// The negative left margin shifts the centred title 35 units left in portrait;
 			// landscape shifts it 15 right instead.
-			TitleLabel.Margin = new Thickness(-35.0, 0.0, 0.0, 0.0);
+			TitleLabel.Margin = new Thickness(-35, 0, 0, 0);
 		}
 	}
 

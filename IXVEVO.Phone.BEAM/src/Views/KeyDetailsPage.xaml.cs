@@ -77,7 +77,7 @@ public partial class KeyDetailsPage : ContentPage
     {
         base.OnAppearing();
 
-        // Outgoing AU:  force loader to be displayed at the beginning of any query page.
+        // Force the loader to be displayed at the beginning of any query page.
         keyDetailsPageViewModel.IsBusy = true;
     }
 

@@ -11,12 +11,6 @@ public partial class ManageKeysPage : ContentPage
 		InitializeComponent();
         this.manageKeysPageViewModel = manageKeysPageViewModel;
         BindingContext = manageKeysPageViewModel;
-
-        SizeChanged += (sender, args) =>
-        {
-            var width = this.Width;
-            var height = this.Height;
-        };
     }
 
     protected override void OnAppearing()
