@@ -37,8 +37,7 @@ namespace IXVEVO.Phone.BEAM.Helpers
         /// </summary>
         public static string FormatError(string error, ErrorCode errorCode)
         {
-            int errorVal = (int)errorCode;
-            return string.Format(error, errorVal);
+            return string.Format(error, (int)errorCode);
         }
 
         /// <summary>

@@ -38,9 +38,8 @@ namespace IXVEVO.Phone.BEAM.Services
                                                            };
 
             var result = reader.decode(bitmap, hints);
-            var stringResult = result?.Text;
 
-            return stringResult;
+            return result?.Text;
         }
 
 

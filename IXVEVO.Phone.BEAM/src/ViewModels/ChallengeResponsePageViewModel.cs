@@ -12,7 +12,6 @@ using Microsoft.Identity.Client;
 using Microsoft.Maui.Networking;
 using IConnectivity = Microsoft.Maui.Networking.IConnectivity;
 using Microsoft.Maui.Devices;
-using Microsoft.Maui.Networking;
 using Newtonsoft.Json;
 using AppStrings = IXVEVO.Phone.BEAM.Resources.AppStrings.Strings;
 using IXVEVO.Phone.BEAM.Services;
@@ -239,8 +238,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
             Status = AppStrings.ConnectingToKMSServer;
             try
             {
-                var isConnected = HasNetworkAccess;
-                if (!isConnected)
+                if (!HasNetworkAccess)
                 {
                     await DisplayAlert(AppStrings.NoNetworkAccessTitle, AppStrings.NoNetworkAccess);
                     return string.Empty;
@@ -370,7 +368,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
         private async Task<string> GeneratePin(ChallengeResponsePackage package)
         {
             var result = PinDecoderService.GetUnlockPin(package, EnrollmentPackage);
-            switch (result.Item2)
+            switch (result.Status)
             {
                 case PinDecodeStatus.InvalidVersionOrPayload:
                     await PageDialogService.DisplayAlertAsync(AppStrings.InvalidQRImage, Utils.FormatError(AppStrings.InvalidQRCodeMessageWithErrorCode, ErrorCode.VersionNumber), AppStrings.Ok);
@@ -391,7 +389,7 @@ namespace IXVEVO.Phone.BEAM.ViewModels
                     break;
             }
 
-            return result.Item1;
+            return result.Pin;
         }
         
         /// <summary>

@@ -41,13 +41,13 @@ public partial class EditKeyPageViewModel : ViewModelBase
     {
         get
         {
-            return this.uv;
+            return this.invalidKeyError;
         }
         set
         {
-            if (string.Equals(uv, value, StringComparison.Ordinal))
+            if (string.Equals(invalidKeyError, value, StringComparison.Ordinal))
                 return;
-            uv = value;
+            invalidKeyError = value;
             // ShowKeyNameError is derived from this value, so it must be raised too or the error
             // label would not update.
             this.OnPropertyChanged(nameof(this.ShowKeyNameError));
@@ -66,7 +66,7 @@ public partial class EditKeyPageViewModel : ViewModelBase
     private IKeyStoreService KeyStoreService { get; }
     private IToastMessage ToastMessage { get; }
 
-    private string uv;
+    private string invalidKeyError;
 
     [RelayCommand]
     private async void Cancel(BorderlessEntry entry)

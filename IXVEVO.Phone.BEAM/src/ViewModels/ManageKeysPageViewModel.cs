@@ -100,8 +100,7 @@ public partial class ManageKeysPageViewModel : ViewModelBase
     {
         // Newest access first; if the store's Keys is null the result is null and Keys becomes
         // null.
-        var keys = KeyStoreService.Keys?.Values.OrderByDescending(static k => k.LastAccessed).ToObservableCollection();
-        Keys = keys;
+        Keys = KeyStoreService.Keys?.Values.OrderByDescending(static k => k.LastAccessed).ToObservableCollection();
         // A null list counts as no keys, so the empty message is shown.
         HasKeys = Keys?.Count > 0;
         ShowNoKeysMessage = !HasKeys;
