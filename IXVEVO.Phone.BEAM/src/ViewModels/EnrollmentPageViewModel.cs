@@ -212,7 +212,7 @@ public partial class EnrollmentPageViewModel : NetworkViewModelBase
 
         if (IsAzureAuthenticationRequired)
         {
-            result &= emailAddress.IsValidEmail(true);
+            result &= EmailAddress.IsValidEmail(true);
         }
 
         return result;
